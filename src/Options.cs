@@ -19,14 +19,14 @@ namespace Brironix.ERPAnalyser.CLI
         /// Defaults to true, so verbose logging stays on unless the option is explicitly given as
         /// false.
         /// </summary>
-        [Option('v', "verbose", DefaultValue = true, HelpText = "Verbose Logging")]
+        [Option('v', "verbose", Default = true, HelpText = "Verbose Logging")]
         public bool Verbose { get; set; }
 
         /// <summary>
         /// Must end in .json when given; the empty default means the report is not saved locally.
         /// Assets are saved beside it in a folder named after the file plus "_Files".
         /// </summary>
-        [Option('o', "outputFile", DefaultValue = "", HelpText = "JSON file to create/overwrite when saving a report locally")]
+        [Option('o', "outputFile", Default = "", HelpText = "JSON file to create/overwrite when saving a report locally")]
         public string OutputFile { get; set; }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace Brironix.ERPAnalyser.CLI
         /// <summary>
         /// Copied into ProgressHelper before startup initialisation.
         /// </summary>
-        [Option("openedge-timeout", DefaultValue = 60, HelpText = "Timeout for OpenEdge ABL scripts (in minutes)")]
+        [Option("openedge-timeout", Default = 60, HelpText = "Timeout for OpenEdge ABL scripts (in minutes)")]
         public int OpenEdgeTimeout { get; set; }
 
         [Option('u', "username", HelpText = "Cloud Services Username")]
@@ -54,32 +54,28 @@ namespace Brironix.ERPAnalyser.CLI
         [Option('p', "password", HelpText = "Cloud Services Password")]
         public string Password { get; set; }
 
-        /// <summary>
-        /// Despite the help text, setting this skips both sign-in and upload.
-        /// </summary>
-        [Option('c', "skipCloudReport", DefaultValue = false, HelpText = "Upload Cloud Report")]
+        [Option('c', "skipCloudReport", Default = false, HelpText = "Skip signing in to the Cloud Portal and uploading the report")]
         public bool SkipUploadCloudReport { get; set; }
 
         /// <summary>
         /// The empty default means a fresh analysis is run; when set, the environment prompt is
         /// skipped and the saved report is loaded instead.
         /// </summary>
-        [Option('i', "inputFile", DefaultValue = "", HelpText = "JSON file to use when uploading an existing report")]
+        [Option('i', "inputFile", Default = "", HelpText = "JSON file to use when uploading an existing report")]
         public string ExistingJsonReportFileProvided { get; set; }
 
-        [Option('x', "disableAssetUpload", DefaultValue = false, HelpText = "Disables the analyser from uploading assets such as customisations and reports")]
+        [Option('x', "disableAssetUpload", Default = false, HelpText = "Disables the analyser from uploading assets such as customisations and reports")]
         public bool DisableAssetUpload { get; set; }
 
-        [Option('l', "production", DefaultValue = false, HelpText = "Production Environment is flagged against the Report")]
+        [Option('l', "production", Default = false, HelpText = "Production Environment is flagged against the Report")]
         public bool productionEnvironment { get; set; }
 
         [Option("doclink-connection-string", HelpText = "Database connection string for DocLink analysis.")]
         public string DocLinkConnectionString { get; set; }
 
-        [HelpOption]
-        public static string GetUsage(Options opts)
+        public static string GetUsage(ParserResult<Options> opts)
         {
-            return HelpText.AutoBuild(opts, (current) => HelpText.DefaultParsingErrorsHandler(opts, current), false);
+            return HelpText.AutoBuild(opts, (current) => HelpText.DefaultParsingErrorsHandler(opts, current), e => e, false);
         }
     }
 }

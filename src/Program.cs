@@ -30,8 +30,9 @@ namespace Brironix.ERPAnalyser.CLI
             }
             TelemetryService.TrackCliStartup();
 
-            var opts = new Options();
-            bool parsed = Parser.Default.ParseArguments(args, opts);
+            var result = new Parser().ParseArguments<Options>(args);
+            var opts = result.Value;
+            bool parsed = result.Tag == ParserResultType.Parsed;
             // Set when anything was prompted for, meaning the tool was likely started
             // interactively; the console is then held open at the end and a failed sign-in does
             // not abort the run.
@@ -39,7 +40,7 @@ namespace Brironix.ERPAnalyser.CLI
 
             if (!parsed)
             {
-                Console.WriteLine(Options.GetUsage(opts));
+                Console.WriteLine(Options.GetUsage(result));
                 return;
             }
             if (opts.OpenEdgeInstallPath != null)
@@ -236,7 +237,7 @@ namespace Brironix.ERPAnalyser.CLI
             {
                 var asset = allAssets[i];
                 var plannedHash = asset.FileHash;
-                var filePath = Directory.GetFiles($"{newAssetDirectory}\\{i + 1}").Single();
+                var filePath = Directory.GetFiles(Path.Combine(newAssetDirectory, (i + 1).ToString())).Single();
 
                 var category = asset.CloudFolder.Split('/', '\\')[0];
                 var otherPath = string.Join("/", asset.CloudFolder.Split('/', '\\').Skip(1));

@@ -49,7 +49,7 @@ namespace Brironix.ERPAnalyser.CLI
 
         public void Upload(ReportAnalysis report)
         {
-            if (_reportClient.auth == null) _reportClient.Login();
+            if (_reportClient.auth == null && !Login()) return;
 
             _logger.Log("Preparing to Upload Report");
             _logger.Log("Creating New Report");
@@ -121,7 +121,11 @@ namespace Brironix.ERPAnalyser.CLI
             {
                 try {
                     file.CloudFilename = _reportClient.UploadFile(file.LocalFilePath, file.CloudFolder, documentId);
-                    Interlocked.Increment(ref complete);
+                    int uploaded = Interlocked.Increment(ref complete);
+                    if (uploaded % 10 == 0)
+                    {
+                        _logger.Log($"...Uploaded {uploaded} Assets");
+                    }
                 }
                 catch (Exception ex) {
                     // Unwraps a single AggregateException so the real cause appears in the log.
@@ -130,13 +134,6 @@ namespace Brironix.ERPAnalyser.CLI
                         ex = ex.InnerException;
                     }
                     _logger.LogInformation($"Error uploading {file.LocalFilePath} : Error {ex.Message}", ex);
-                }
-
-                // Reads the shared counter without synchronisation, so the progress lines are
-                // approximate and can repeat or be missed.
-                if (complete % 10 == 0)
-                {
-                    _logger.Log($"...Uploaded {complete} Assets");
                 }
             });
 

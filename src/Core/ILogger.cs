@@ -1,0 +1,7 @@
+namespace Brironix.ERPAnalyser.Core
+{
+    public interface ILogger
+    {
+        void Log(LogEntry entry);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Brironix.ERPAnalyser.Schema
+{
+    /// <summary>
+    /// The first part of a FileAsset's CloudFolder.
+    /// </summary>
+    public enum CloudFolderCategoryType
+    {
+        Logs
+    }
+}
