@@ -11,7 +11,7 @@ namespace Brironix.ERPAnalyser.Core
     /// program's own folder, and runs each on the analysis, keeping its exception so that the rest
     /// still run.
     /// </summary>
-    public abstract class PluginLoader<T> where T : class
+    public abstract class PluginLoader<T>
     {
         private readonly ILogger _logger;
         private readonly Func<T, string> _nameOf;

@@ -36,7 +36,7 @@ namespace Brironix.ERPAnalyser.Startup
 
         public static ReportAnalysis SelectEnvironment(string name, string siteId, bool production, string docLinkConnectionString)
         {
-            string openEdgePath = _openEdgeInstallPath ?? System.Environment.GetEnvironmentVariable("DLC");
+            string openEdgePath = _openEdgeInstallPath ?? Environment.GetEnvironmentVariable("DLC");
             if (string.IsNullOrEmpty(openEdgePath) || !Directory.Exists(openEdgePath))
             {
                 throw new DirectoryNotFoundException($"OpenEdge installation not found ({openEdgePath}): give --openedge-install-path or set DLC");
