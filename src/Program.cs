@@ -98,11 +98,13 @@ namespace Brironix.ERPAnalyser.CLI
 
                 int siteId = 0;
                 // Repeats until a non-zero number is entered, because a failed parse leaves siteId
-                // at 0.
+                // at 0; ends the run when the input has ended.
                 while (siteId == 0)
                 {
                     Console.WriteLine("Enter Brironix Site ID:");
-                    int.TryParse(Console.ReadLine(), out siteId);
+                    string siteIdText = Console.ReadLine();
+                    if (siteIdText == null) return;
+                    int.TryParse(siteIdText, out siteId);
                 }
                 opts.SiteId = siteId;
             }
@@ -218,7 +220,7 @@ namespace Brironix.ERPAnalyser.CLI
                             oldLocalPathParts
                                 .Reverse()
                                 .Skip(1)
-                                .TakeWhile(name => name != assetDirectoryName)
+                                .TakeWhile(name => !name.EndsWith("_Files"))
                                 .Reverse()
                         )
                         .ToArray()
@@ -227,15 +229,16 @@ namespace Brironix.ERPAnalyser.CLI
         }
 
         /// <summary>
-        /// Relies on the numbering used when saving: asset i lives alone in folder i+1. Each folder
-        /// must hold exactly one file, and its recomputed hash must equal the stored one, otherwise
-        /// an exception ends the run.
+        /// Relies on the numbering used when saving: asset i lives alone in folder i+1, unless it
+        /// had no file then and has no folder. Each folder must hold exactly one file, and its
+        /// recomputed hash must equal the stored one, otherwise an exception ends the run.
         /// </summary>
         private static void DetectLocalFilePathsBasedOnAssetOrderAndDirectoryNumbers(IList<FileAsset> allAssets, string newAssetDirectory)
         {
             for (int i = 0; i < allAssets.Count; i++)
             {
                 var asset = allAssets[i];
+                if (!Directory.Exists(Path.Combine(newAssetDirectory, (i + 1).ToString()))) continue;
                 var plannedHash = asset.FileHash;
                 var filePath = Directory.GetFiles(Path.Combine(newAssetDirectory, (i + 1).ToString())).Single();
 

@@ -27,7 +27,7 @@ namespace Brironix.ERPAnalyser.CLI
 
         /// <summary>
         /// Returns false instead of throwing, so the caller decides whether a failed sign-in is
-        /// fatal.
+        /// fatal; the run's exit code is then 1 either way.
         /// </summary>
         public bool Login()
         {
@@ -43,6 +43,7 @@ namespace Brironix.ERPAnalyser.CLI
             {
                 _logger.LogWarning($"Error Logging On {ex}", ex);
             }
+            if (!validLogin) Environment.ExitCode = 1;
 
             return validLogin;
         }
@@ -104,6 +105,7 @@ namespace Brironix.ERPAnalyser.CLI
             {
                 _logger.Log($"Failed: {ex.Message}");
                 _logger.Log(ex);
+                Environment.ExitCode = 1;
             }
         }
 

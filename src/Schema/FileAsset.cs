@@ -28,10 +28,14 @@ namespace Brironix.ERPAnalyser.Schema
 
         /// <summary>
         /// Keeps the file's name and puts it in the given folder; the file itself is not touched.
+        /// An asset without a file keeps no path.
         /// </summary>
         public void CorrectParentFolderOfLocalFilePath(string folder)
         {
-            LocalFilePath = Path.Combine(folder, LocalFilePath.Split('\\', '/').Last());
+            if (LocalFilePath != null)
+            {
+                LocalFilePath = Path.Combine(folder, LocalFilePath.Split('\\', '/').Last());
+            }
         }
 
         public void MoveLocalFileTo(string folder)

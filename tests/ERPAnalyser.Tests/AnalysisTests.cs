@@ -72,6 +72,8 @@ namespace Brironix.ERPAnalyser.Tests
             Analyse(folder, reportFile);
             JObject report = JObject.Parse(File.ReadAllText(reportFile));
             report["Other"][0]["LocalFilePath"] = null;
+            // An asset that had no file when the report was saved has no folder 2.
+            ((JArray)report["Other"]).Add(new JObject { ["CloudFolder"] = "Logs" });
             File.WriteAllText(reportFile, report.ToString());
             string copyFile = Path.Combine(folder, "copy.json");
 

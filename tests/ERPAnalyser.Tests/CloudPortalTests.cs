@@ -79,12 +79,28 @@ namespace Brironix.ERPAnalyser.Tests
         }
 
         [Fact]
+        public void RefusedReportUpdateEndsWithAFailingExitCodeAfterTheReportIsSaved()
+        {
+            // The next report is 7-2, and a folder where its document goes makes the portal refuse
+            // the update.
+            Directory.CreateDirectory(Path.Combine(_folder, "store", "7-2", "document.json"));
+            string reportFile = Path.Combine(_folder, "report.json");
+
+            string output = Run("secret", "-e", "ERP10", "-o", reportFile);
+
+            Assert.Contains("Failed: Response status code does not indicate success: 500", output);
+            Assert.EndsWith("Exit code 1", output);
+            Assert.True(File.Exists(reportFile));
+        }
+
+        [Fact]
         public void RefusedSignInEndsANonInteractiveRunBeforeTheAnalysis()
         {
             string output = Run("wrong", "-e", "ERP10");
 
             Assert.Contains("[Warning] Error Logging On System.Net.Http.HttpRequestException: Response status code does not indicate success: 401", output);
             Assert.DoesNotContain("Running Analyser", output);
+            Assert.EndsWith("Exit code 1", output);
         }
     }
 }

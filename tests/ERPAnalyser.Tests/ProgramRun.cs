@@ -8,7 +8,8 @@ namespace Brironix.ERPAnalyser.Tests
 {
     /// <summary>
     /// Runs the program as a user does, as its own process with its input on stdin, from a new
-    /// folder that holds the built program and, when asked, this assembly's plug-ins.
+    /// folder that holds the built program and, when asked, this assembly's plug-ins. The output
+    /// ends with the exit code.
     /// </summary>
     internal static class ProgramRun
     {
@@ -61,7 +62,7 @@ namespace Brironix.ERPAnalyser.Tests
                     program.Kill(true);
                     Assert.Fail("The program did not end");
                 }
-                return output.Result + error.Result;
+                return output.Result + error.Result + $"Exit code {program.ExitCode}";
             }
         }
     }
