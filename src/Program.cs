@@ -238,9 +238,10 @@ namespace Brironix.ERPAnalyser.CLI
             for (int i = 0; i < allAssets.Count; i++)
             {
                 var asset = allAssets[i];
-                if (!Directory.Exists(Path.Combine(newAssetDirectory, (i + 1).ToString()))) continue;
+                var assetFolder = Path.Combine(newAssetDirectory, (i + 1).ToString());
+                if (!Directory.Exists(assetFolder)) continue;
                 var plannedHash = asset.FileHash;
-                var filePath = Directory.GetFiles(Path.Combine(newAssetDirectory, (i + 1).ToString())).Single();
+                var filePath = Directory.GetFiles(assetFolder).Single();
 
                 var category = asset.CloudFolder.Split('/', '\\')[0];
                 var otherPath = string.Join("/", asset.CloudFolder.Split('/', '\\').Skip(1));
