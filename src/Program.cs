@@ -7,7 +7,6 @@ using Brironix.CloudFactory.ClientAPI;
 using CommandLine;
 using Brironix.ERPAnalyser.Startup;
 using System.IO;
-using System.Runtime.ExceptionServices;
 using Newtonsoft.Json;
 
 namespace Brironix.ERPAnalyser.CLI
